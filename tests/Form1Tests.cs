@@ -60,10 +60,9 @@ public class Form1Tests : IDisposable
     {
         answerer?.Dispose();
         form?.Dispose();
-        foreach (Process process in running)
+        foreach (Process process in running.ToList())
         {
-            process.Kill();
-            process.WaitForExit();
+            End(process);
         }
     }
 
@@ -102,7 +101,9 @@ public class Form1Tests : IDisposable
         Assert.EndsWith("执行完成！", form.Controls["txtBox"].Text);
         Assert.False(form.Controls["buttonStart"].Enabled);
         Assert.Equal("重新启动", dialogs.Last());
-        Assert.Contains("shutdown -r -t 1", Calls(9));
+        string[] calls = Calls(9);
+        Assert.Equal(Enumerable.Repeat("netsh.exe", 6).Concat(new[] { "secedit.exe", "shutdown", "wmic.exe" }), calls.Select(c => c.Split(' ')[0]).OrderBy(c => c, StringComparer.Ordinal));
+        Assert.Contains("shutdown -r -t 1", calls);
     }
 
     [Fact]
@@ -138,9 +139,7 @@ public class Form1Tests : IDisposable
         Step("detectForbiddenSoft");
         Assert.Single(dialogs);
 
-        anydesk.Kill();
-        anydesk.WaitForExit();
-        running.Remove(anydesk);
+        End(anydesk);
         Step("detectForbiddenSoft");
         Assert.Single(dialogs);
         Assert.EndsWith("---检测完成\n", form.Controls["txtBox"].Text);
@@ -194,9 +193,7 @@ public class Form1Tests : IDisposable
         Step("detectAntiVirusSoft");
         Assert.EndsWith("---检测到您已安装360安全软件\n", form.Controls["txtBox"].Text);
 
-        antivirus.Kill();
-        antivirus.WaitForExit();
-        running.Remove(antivirus);
+        End(antivirus);
         Step("detectAntiVirusSoft");
         Assert.EndsWith("---没有检测您安装了杀毒软件，请立即下载安装保持系统安全！\n", form.Controls["txtBox"].Text);
     }
@@ -351,5 +348,12 @@ public class Form1Tests : IDisposable
         Process process = Process.Start(new ProcessStartInfo(copy, "60") { UseShellExecute = false });
         running.Add(process);
         return process;
+    }
+
+    private void End(Process process)
+    {
+        process.Kill();
+        process.WaitForExit();
+        running.Remove(process);
     }
 }
