@@ -183,6 +183,7 @@ namespace 运维初始化工具
             }
             if (PortInUse(21))
             {
+                rs.Position = 0;
                 System.Media.SoundPlayer player = new System.Media.SoundPlayer(rs);
                 player.Play();
                 MessageBox.Show("检测到您已运行FTP服务器软件(Serv-U等软件)，请立即关闭！");
@@ -412,6 +413,11 @@ namespace 运维初始化工具
                 // InputBox returns an empty string on cancel. Quotes are removed so the name
                 // cannot end the quoted wmic argument early.
                 xxxInputResults = (xxxInputResults ?? "").Replace("\"", "");
+                if (xxxInputResults == "")
+                {
+                    txtBox.AppendText("---未输入新用户名，默认的Administrator用户名未修改，请手动修改！\n");
+                    return;
+                }
                 // FullName is set first, then the account is renamed. Both commands still use the
                 // old name, and neither is awaited.
                 Process.Start("wmic.exe", "USERACCOUNT where name=\"" + strSystemUserName + "\" set FullName=\"" + xxxInputResults+"\"");
@@ -444,7 +450,7 @@ namespace 运维初始化工具
                 }
             }
             txtBox.AppendText("---IP地址：" + stringIP + "，");
-            if (stringIP != null)
+            if (stringIP != "")
             {
                 txtBox.AppendText("获取成功\n");
             }
@@ -453,7 +459,7 @@ namespace 运维初始化工具
                 txtBox.AppendText("获取失败\n");
             }
             txtBox.AppendText("---网卡MAC地址：" + stringMAC + "，");
-            if (stringMAC != null)
+            if (stringMAC != "")
             {
                 txtBox.AppendText("获取成功\n");
             }

@@ -149,18 +149,33 @@ public class Form1Tests : IDisposable
     public void FtpListenerRaisesTheWarningAndPlaysTheAlarm()
     {
         Show();
+        // The sound device is an ALSA file plugin: each alarm that reaches it opens one more file here.
+        string alarms = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        File.WriteAllText(alarms + "/asound.conf", "pcm.!default { type file slave.pcm { type null } file \"" + alarms + "/alarm\" truncate false }");
+        Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", alarms + "/asound.conf");
         var ftp = new TcpListener(IPAddress.Any, 21);
+        var web = new TcpListener(IPAddress.Any, 80);
         ftp.Start();
         try
         {
+            Step("detectForbiddenPort");
+            Assert.Single(dialogs);
+            web.Start();
             Step("detectForbiddenPort");
         }
         finally
         {
             ftp.Stop();
+            web.Stop();
         }
 
-        Assert.Single(dialogs);
+        Assert.Equal(3, dialogs.Count);
+        var wait = Stopwatch.StartNew();
+        while (Directory.GetFiles(alarms, "alarm*").Length < 3 && wait.ElapsedMilliseconds < 3000)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.Equal(3, Directory.GetFiles(alarms, "alarm*").Length);
         Assert.EndsWith("---检测完成\n", form.Controls["txtBox"].Text);
         var alarm = new byte[4];
         Resources.GetStream("baojing").Read(alarm, 0, 4);
