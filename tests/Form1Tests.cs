@@ -170,12 +170,7 @@ public class Form1Tests : IDisposable
         }
 
         Assert.Equal(3, dialogs.Count);
-        var wait = Stopwatch.StartNew();
-        while (Directory.GetFiles(alarms, "alarm*").Length < 3 && wait.ElapsedMilliseconds < 3000)
-        {
-            Thread.Sleep(100);
-        }
-        Assert.Equal(3, Directory.GetFiles(alarms, "alarm*").Length);
+        Assert.Equal(3, Polled(3, () => Directory.GetFiles(alarms, "alarm*")).Length);
         Assert.EndsWith("---检测完成\n", form.Controls["txtBox"].Text);
         var alarm = new byte[4];
         Resources.GetStream("baojing").Read(alarm, 0, 4);
@@ -346,13 +341,19 @@ public class Form1Tests : IDisposable
     // The stand-in calls logged so far, once as many as expected are there or after 3 seconds.
     private string[] Calls(int expected)
     {
+        return Polled(expected, () => File.Exists(log) ? File.ReadAllLines(log) : new string[0]);
+    }
+
+    // What read returns once it holds as many entries as expected, or after 3 seconds.
+    private static string[] Polled(int expected, Func<string[]> read)
+    {
         var wait = Stopwatch.StartNew();
-        string[] calls;
-        while ((calls = File.Exists(log) ? File.ReadAllLines(log) : new string[0]).Length < expected && wait.ElapsedMilliseconds < 3000)
+        string[] found;
+        while ((found = read()).Length < expected && wait.ElapsedMilliseconds < 3000)
         {
             Thread.Sleep(100);
         }
-        return calls;
+        return found;
     }
 
     // Starts a copy of sleep under the given name, as a product's running process.
