@@ -129,11 +129,11 @@ namespace 运维初始化工具
             // Both keys get the same port so they stay in agreement. The string is stored as a
             // DWORD, so the value is the number 65001. Both keys must already exist, because
             // OpenSubKey returns null for a missing key.
-            RegistryKey loacalMachine1 = Registry.LocalMachine;
-            RegistryKey setup1 = loacalMachine1.OpenSubKey(@"System\CurrentControlSet\Control\Terminal Server\Wds\rdpwd\Tds\tcp", true);
+            RegistryKey localMachine1 = Registry.LocalMachine;
+            RegistryKey setup1 = localMachine1.OpenSubKey(@"System\CurrentControlSet\Control\Terminal Server\Wds\rdpwd\Tds\tcp", true);
             setup1.SetValue("PortNumber", "65001", RegistryValueKind.DWord);
-            RegistryKey loacalMachine2 = Registry.LocalMachine;
-            RegistryKey setup2 = loacalMachine2.OpenSubKey(@"System\CurrentControlSet\Control\Terminal Server\WinStations\RDP-tcp", true);
+            RegistryKey localMachine2 = Registry.LocalMachine;
+            RegistryKey setup2 = localMachine2.OpenSubKey(@"System\CurrentControlSet\Control\Terminal Server\WinStations\RDP-tcp", true);
             setup2.SetValue("PortNumber", "65001", RegistryValueKind.DWord);
             txtBox.AppendText("成功\n");
         }
@@ -409,19 +409,19 @@ namespace 运维初始化工具
                 // admin9998.
                 int i = rd.Next(1000, 9999);
                 string strNameAuto = "admin" + i.ToString();
-                var xxxInputResults = Interaction.InputBox("检测到您的用户账户名为默认的Administrator，必须修改。请输入新用户名，建议使用您的姓名拼音缩写作为用户名：", "修改用户名", strNameAuto, -1, -1);
+                var newUserName = Interaction.InputBox("检测到您的用户账户名为默认的Administrator，必须修改。请输入新用户名，建议使用您的姓名拼音缩写作为用户名：", "修改用户名", strNameAuto, -1, -1);
                 // InputBox returns an empty string on cancel. Quotes are removed so the name
                 // cannot end the quoted wmic argument early.
-                xxxInputResults = (xxxInputResults ?? "").Replace("\"", "");
-                if (xxxInputResults == "")
+                newUserName = (newUserName ?? "").Replace("\"", "");
+                if (newUserName == "")
                 {
                     txtBox.AppendText("---未输入新用户名，默认的Administrator用户名未修改，请手动修改！\n");
                     return;
                 }
                 // FullName is set first, then the account is renamed. Both commands still use the
                 // old name, and neither is awaited.
-                Process.Start("wmic.exe", "USERACCOUNT where name=\"" + strSystemUserName + "\" set FullName=\"" + xxxInputResults+"\"");
-                Process.Start("wmic.exe", "USERACCOUNT where name=\"" + strSystemUserName + "\" call Rename \"" + xxxInputResults + "\"");
+                Process.Start("wmic.exe", "USERACCOUNT where name=\"" + strSystemUserName + "\" set FullName=\"" + newUserName+"\"");
+                Process.Start("wmic.exe", "USERACCOUNT where name=\"" + strSystemUserName + "\" call Rename \"" + newUserName + "\"");
             }
             else
             {
