@@ -390,7 +390,7 @@ namespace 运维初始化工具
             GetIP();
             GetCPU();
             GetMemory();
-            GetDiskSerialNumber();
+            GetDiskModel();
         }
         private bool isNumber(char c)
         {
@@ -522,19 +522,19 @@ namespace 运维初始化工具
             }
         }
         //获取磁盘型号
-        private void GetDiskSerialNumber()
+        private void GetDiskModel()
         {
-            string strDiskSerialNumber = null;
+            string strDiskModel = null;
             ManagementClass diskClass = new ManagementClass("Win32_DiskDrive");
             ManagementObjectCollection diskCollection = diskClass.GetInstances();
             // Reads Model from the first drive WMI returns. It stays null when no drive is listed.
             foreach (ManagementObject diskObject in diskCollection)
             {
-                strDiskSerialNumber = diskObject.Properties["Model"].Value as string;
+                strDiskModel = diskObject.Properties["Model"].Value as string;
                 break;
             }
-            txtBox.AppendText("---主硬盘型号：" + strDiskSerialNumber + "，");
-            if (strDiskSerialNumber != null)
+            txtBox.AppendText("---主硬盘型号：" + strDiskModel + "，");
+            if (strDiskModel != null)
             {
                 txtBox.AppendText("获取成功\n");
             }
