@@ -174,7 +174,7 @@ namespace 运维初始化工具
             ResourceManager resourceManager = new ResourceManager("运维初始化工具.Resource1", System.Reflection.Assembly.GetExecutingAssembly());
             // One resource stream is shared by both alarm players. Play is asynchronous, so the
             // sound continues while the message box blocks.
-            UnmanagedMemoryStream rs = (UnmanagedMemoryStream)resourceManager.GetStream("baojing");
+            UnmanagedMemoryStream rs = resourceManager.GetStream("baojing");
             if (PortInUse(80))
             {
                 System.Media.SoundPlayer player = new System.Media.SoundPlayer(rs);
@@ -222,7 +222,6 @@ namespace 运维初始化工具
 
             ResourceManager resourceManager = new ResourceManager("运维初始化工具.Resource1", System.Reflection.Assembly.GetExecutingAssembly());
             byte[] bytepoweroff = (byte[])resourceManager.GetObject("autopoweroff");
-            bytepoweroff.Length.ToString();
             File.WriteAllBytes(strAutoPoweroffPath, bytepoweroff);
             txtBox.AppendText("释放成功\n");
             
@@ -350,7 +349,7 @@ namespace 运维初始化工具
             // version. Example: "8.0.7601" gives 8.
             if (ieversion[0] <= '8' && ieversion[0] >= '6')
             {
-                ieInt =( ieversion[0] - '0');
+                ieInt = ieversion[0] - '0';
             }
             else if (ieversion[0] == '9')
             {
@@ -359,11 +358,11 @@ namespace 运维初始化工具
                 string ieversion1 = setup.GetValue("svcVersion").ToString().Trim();
                 if (ieversion1[0] == '1' && isNumber(ieversion1[1]))
                 {
-                    ieInt =(int.Parse(ieversion1.Substring(0, 2)));
+                    ieInt = int.Parse(ieversion1.Substring(0, 2));
                 }
                 else
                 {
-                    ieInt =(ieversion1[0] - '0');
+                    ieInt = ieversion1[0] - '0';
                 }
             }
             txtBox.AppendText("---当前IE浏览器版本：" + ieInt.ToString() + "，");
